@@ -481,7 +481,7 @@ public class ScanViewModel : BindableBase, INotifyPropertyChanged
                                 new FeatureModel(){ Name ="Internet History",PathValue = spFol } ,
                                 new FeatureModel(){ Name ="Cookies" ,PathValue = spFol ,} ,
                                 new FeatureModel(){ Name ="Download History",PathValue = spFol } ,
-                                new FeatureModel(){Name ="Session" } ,
+                                new FeatureModel(){Name ="Session", PathValue = spFol } ,
                                 new FeatureModel(){ Name = "Saved Form Information" },
                             }
                         });
@@ -924,16 +924,15 @@ public class ScanViewModel : BindableBase, INotifyPropertyChanged
                 var sessionStorageDir = Path.Combine(dir, "Session Storage");
                 var extensionStateDir = Path.Combine(dir, "Extension State");
 
-                // File.Exists is true only for files, so these names count only when they are
-                // files, not folders. Sessions is counted only when Session Storage is also
-                // present.
-                if (File.Exists(sessionStorageDir))
+                // Both are folders, and their files are listed. Sessions is counted only when
+                // Session Storage is also present.
+                if (Directory.Exists(sessionStorageDir))
                 {
-                    allFiles.Add(getFileInfoData(sessionStorageDir));
+                    allFiles.AddRange(Directory.GetFiles(sessionStorageDir, "*", SearchOption.AllDirectories).Select(getFileInfoData));
 
-                    if (File.Exists(sessionsDir))
+                    if (Directory.Exists(sessionsDir))
                     {
-                        allFiles.Add(getFileInfoData(sessionsDir));
+                        allFiles.AddRange(Directory.GetFiles(sessionsDir, "*", SearchOption.AllDirectories).Select(getFileInfoData));
                     }
                 }
             }
@@ -1189,15 +1188,14 @@ public class ScanViewModel : BindableBase, INotifyPropertyChanged
                 {
                     List<FileInfoData> allFiles = new();
 
-                    // Every value is passed to getFileInfoData as if it were a file path.
-                    // FileInfo.Length throws for one that names no existing file, and the catch
-                    // then drops the whole row. The row is labelled "Other Explorer MRUs".
+                    // Each value is a command typed into Run, not a file, so it is listed with size
+                    // 0. The row is labelled "Other Explorer MRUs".
                     foreach (string valueName in key.GetValueNames())
                     {
                         string? command = key.GetValue(valueName)?.ToString();
                         if (!string.IsNullOrWhiteSpace(command))
                         {
-                            allFiles.Add(getFileInfoData(command));
+                            allFiles.Add(new FileInfoData() { Path = command, TotalSize = 0 });
                         }
                     }
       

@@ -1,4 +1,4 @@
-using miraLor.Utility.Services;
+using miraLor.Dashboard.Utility.Services;
 using miraLor.ViewModel;
 using System.Windows;
 using System.Windows.Controls;

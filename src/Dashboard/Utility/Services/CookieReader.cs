@@ -86,7 +86,7 @@ namespace miraLor.Dashboard.Utility.Services
 
         /// <summary>
         /// Only subfolders of path named "Default" or starting with "Profile" are scanned. The
-        /// Firefox profiles are added only when browserName is exactly "Firefox".
+        /// Firefox profiles are added when browserName contains "Firefox".
         /// </summary>
         public static List<FileInfoData> GetAllBrowserCookies(string browserName, string path)
         {
@@ -95,10 +95,8 @@ namespace miraLor.Dashboard.Utility.Services
             string roamingFolder = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
 
 
-            // A missing path returns at once, which also skips the Firefox lookup.
-            if (!Directory.Exists(path)) return result;
-
-            foreach (var profile in Directory.GetDirectories(path))
+            // A missing path has no Chromium profiles; the Firefox lookup below still runs.
+            foreach (var profile in Directory.Exists(path) ? Directory.GetDirectories(path) : [])
             {
                 var folderName = Path.GetFileName(profile);
                 if (folderName.Equals("Default") || folderName.StartsWith("Profile"))
@@ -134,7 +132,7 @@ namespace miraLor.Dashboard.Utility.Services
             }
 
             // Firefox keeps its cookies DB in the roaming profiles folder
-            if (browserName == "Firefox")
+            if (browserName.Contains("Firefox"))
             {
                 string firefoxProfilesPath = Path.Combine(roamingFolder, "Mozilla\\Firefox\\Profiles");
                 if (Directory.Exists(firefoxProfilesPath))
