@@ -14,7 +14,7 @@ namespace Prism.Commands
 
         public DelegateCommand(Action<T> execute)
         {
-            _execute = execute ?? throw new ArgumentNullException(nameof(execute));
+            _execute = execute;
         }
 
         public event EventHandler? CanExecuteChanged { add { } remove { } }
