@@ -6,6 +6,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
@@ -122,12 +123,13 @@ namespace miraLor
 
         private static async Task DownloadAndInstall(string url)
         {
+            UpdateProgressWindow? progressWindow = null;
             try
             {
                 string tempFile = Path.Combine(Path.GetTempPath(), Path.GetFileName(url));
 
                 // Show progress window immediately
-                var progressWindow = new UpdateProgressWindow();
+                progressWindow = new UpdateProgressWindow();
                 progressWindow.Show();
 
                 using (var httpClient = new System.Net.Http.HttpClient())
@@ -170,12 +172,14 @@ namespace miraLor
                     await Task.Delay(1000); // short pause so user sees 100%
 
                     progressWindow.Close();
+                    progressWindow = null;
                    
                     await InstallWithProgress(safeFile);
                 }
             }
             catch (Exception ex)
             {
+                progressWindow?.Close();
                 MessageBox.Show("Update failed: " + ex.Message,
                     "Update Error",
                     MessageBoxButton.OK,
@@ -214,6 +218,10 @@ namespace miraLor
 
             try
             {
+                // Only an installer with a valid, trusted Authenticode signature is started.
+                if (!IsSignatureTrusted(installerPath))
+                    throw new InvalidOperationException("The installer's signature could not be verified.");
+
                 var process = Process.Start(startInfo);
 
                 int percent = 0;
@@ -239,14 +247,70 @@ namespace miraLor
                 }
 
                 progressWindow.Close();
-                RestartApp();
+                // A failed installer leaves the running version in place, so it is not restarted.
+                if (process.ExitCode == 0)
+                    RestartApp();
             }
             catch (Exception ex)
             {
+                progressWindow.Close();
                 MessageBox.Show("Installation failed: " + ex.Message,
                     "Update Error",
                     MessageBoxButton.OK,
                     MessageBoxImage.Error);
+            }
+        }
+
+        [DllImport("wintrust.dll", CharSet = CharSet.Unicode)]
+        private static extern int WinVerifyTrust(IntPtr hwnd, ref Guid pgActionID, ref WinTrustData pWVTData);
+
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+        private struct WinTrustFileInfo
+        {
+            public int cbStruct;
+            public string pcwszFilePath;
+            public IntPtr hFile;
+            public IntPtr pgKnownSubject;
+        }
+
+        [StructLayout(LayoutKind.Sequential)]
+        private struct WinTrustData
+        {
+            public int cbStruct;
+            public IntPtr pPolicyCallbackData;
+            public IntPtr pSIPClientData;
+            public int dwUIChoice;
+            public int fdwRevocationChecks;
+            public int dwUnionChoice;
+            public IntPtr pFile;
+            public int dwStateAction;
+            public IntPtr hWVTStateData;
+            public IntPtr pwszURLReference;
+            public int dwProvFlags;
+            public int dwUIContext;
+            public IntPtr pSignatureSettings;
+        }
+
+        /// <summary>
+        /// Checks the file's Authenticode signature with WinVerifyTrust (WINTRUST_ACTION_GENERIC_VERIFY_V2),
+        /// without any UI: true only when the signature is valid and chains to a trusted root.
+        /// </summary>
+        private static bool IsSignatureTrusted(string filePath)
+        {
+            var fileInfo = new WinTrustFileInfo { cbStruct = Marshal.SizeOf<WinTrustFileInfo>(), pcwszFilePath = filePath };
+            IntPtr pFile = Marshal.AllocHGlobal(fileInfo.cbStruct);
+            try
+            {
+                Marshal.StructureToPtr(fileInfo, pFile, false);
+                // dwUIChoice 2 is WTD_UI_NONE and dwUnionChoice 1 is WTD_CHOICE_FILE.
+                var data = new WinTrustData { cbStruct = Marshal.SizeOf<WinTrustData>(), dwUIChoice = 2, dwUnionChoice = 1, pFile = pFile };
+                var action = new Guid("00AAC56B-CD44-11D0-8CC2-00C04FC295EE");
+                return WinVerifyTrust(IntPtr.Zero, ref action, ref data) == 0;
+            }
+            finally
+            {
+                Marshal.DestroyStructure<WinTrustFileInfo>(pFile);
+                Marshal.FreeHGlobal(pFile);
             }
         }
 

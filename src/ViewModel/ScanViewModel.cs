@@ -197,7 +197,7 @@ public class ScanViewModel : BindableBase, INotifyPropertyChanged
             return;
         }
 
-        _isAdvanceDetails = false;
+        AdvanceDetails = false;
         paths = new List<ScanPath>();
 
         Stopwatch sw = Stopwatch.StartNew();
@@ -576,7 +576,12 @@ public class ScanViewModel : BindableBase, INotifyPropertyChanged
     private void GetDownloadData(string filetype, BitmapSource bitmap)
     {
         string dataFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Downloads");
-        string[] files = Directory.GetFiles(dataFolder, "*.*", SearchOption.AllDirectories);
+        // A missing Downloads folder adds no row, as in the other scanners.
+        if (!Directory.Exists(dataFolder))
+        {
+            return;
+        }
+        List<string> files = GetAllFilesSafe(dataFolder);
         var categoryRules = new Dictionary<string, string[]>
             {
                 { "Apps/Programs", new[] { ".exe", ".msi" } },
@@ -587,13 +592,13 @@ public class ScanViewModel : BindableBase, INotifyPropertyChanged
                 { "Others", Array.Empty<string>() } // Default fallback
             };
 
-        string[] allFiles = Directory.GetFiles(dataFolder, "*.*", SearchOption.AllDirectories);
+        List<string> allFiles = GetAllFilesSafe(dataFolder);
         List<FileInfoData> matchedFileInfo = new();
 
         foreach (var file in allFiles)
         {
             var ext = Path.GetExtension(file).ToLower();
-            long size = new FileInfo(file).Length;
+            long size = getFileInfoData(file).TotalSize;
 
             // "Others" has no extensions of its own, so only the second branch can add to it: any
             // file whose extension is listed under no category, including files with none.
@@ -711,11 +716,13 @@ public class ScanViewModel : BindableBase, INotifyPropertyChanged
         foreach (var category in FileInfos)
         {
             // This label must match the one ScanRecycleBin gives its row. The bin is emptied as a
-            // whole by the shell, and its rows hold display names rather than full paths.
+            // whole by the shell, and its rows hold display names rather than full paths, so they
+            // are not deleted as files.
             if(category.Category == "Windows Explorer - Empty Recycle Bin")
             {
                 RecycleBinHelper.EmptyRecycleBinSilent();
                 ShowFileInfos.Remove(category);
+                continue;
             }
 
             // Each delete is tried on its own, so one locked or denied file does not stop the
@@ -734,9 +741,10 @@ public class ScanViewModel : BindableBase, INotifyPropertyChanged
                 }
             }
         }
-        // Computed from ShowFileInfos before the lists are cleared below, so it reports the
-        // scanned size rather than what was actually deleted. It must stay above the Clear calls.
-        var current0 = ShowFileInfos.Sum(f => f.TotalSize);
+        // Computed from FileInfos, the category rows, even while the per-file view is shown, and
+        // before the lists are cleared below, so it reports the scanned size rather than what was
+        // actually deleted. It must stay above the Clear calls.
+        var current0 = FileInfos.Sum(f => f.TotalSize);
 
         string formattedSize = string.Empty;
         if (current0 < 1024)
@@ -778,12 +786,12 @@ public class ScanViewModel : BindableBase, INotifyPropertyChanged
     {
         try
         {
-            // A missing folder adds no row. Any failure while listing or reading sizes instead
-            // adds a zero "(Access Denied)" row to both lists.
+            // A missing folder adds no row, and an unreadable subfolder only loses its own files.
+            // Any other failure while listing adds a zero "(Access Denied)" row to both lists.
             if (!Directory.Exists(path))
                 return;
 
-            List<string> files = Directory.GetFiles(path, "*", SearchOption.AllDirectories).ToList();
+            List<string> files = GetAllFilesSafe(path);
             List<FileInfoData> AllFiles = new();
 
             foreach (var item in files)
@@ -792,7 +800,7 @@ public class ScanViewModel : BindableBase, INotifyPropertyChanged
                 AllFiles.Add(getFileInfoData(item));
             }
 
-            long totalSize = files.Sum(f => new FileInfo(f).Length);
+            long totalSize = AllFiles.Sum(f => f.TotalSize);
 
             Application.Current.Dispatcher.Invoke(() =>
             {
@@ -870,7 +878,9 @@ public class ScanViewModel : BindableBase, INotifyPropertyChanged
 
     private FileInfoData getFileInfoData(string path)
     {
-        return new FileInfoData() { Path =  path, TotalSize = new FileInfo(path).Length };
+        // A file removed since it was listed counts as size 0 instead of failing the scan.
+        var info = new FileInfo(path);
+        return new FileInfoData() { Path =  path, TotalSize = info.Exists ? info.Length : 0 };
     }
 
     private void BrowserCache(string path,string category, BitmapSource icon)
@@ -1005,9 +1015,14 @@ public class ScanViewModel : BindableBase, INotifyPropertyChanged
         AddFilesForDisplay(category + " - Download History", size, allFiles, "", icon);
     }
 
-    private string ExtractExecutablePath(string command)
+    private string? ExtractExecutablePath(string? command)
     {
         // Example input: "C:\Program Files\Google\Chrome\Application\chrome.exe" -- "%1"
+        // A browser key without an open command gives null, and no icon.
+        if (string.IsNullOrEmpty(command))
+        {
+            return null;
+        }
         if (command.StartsWith("\""))
         {
             // A quoted command yields the text between the first two quotes. An opening quote with
@@ -1017,15 +1032,18 @@ public class ScanViewModel : BindableBase, INotifyPropertyChanged
         }
         else
         {
-            int spaceIndex = command.IndexOf(" ");
-            // Without quotes, the whole string is returned, arguments included.
-            return command; // Fallback in case quotes aren't used
+            int exeIndex = command.IndexOf(".exe", StringComparison.OrdinalIgnoreCase);
+            // Without quotes, the path ends at ".exe" and the arguments after it are dropped; a
+            // command with no ".exe" is returned whole.
+            return exeIndex > 0 ? command.Substring(0, exeIndex + 4) : command;
         }
     }
 
-    public BitmapImage GetTransparentIcon(string exePath)
+    public BitmapImage? GetTransparentIcon(string? exePath)
     {
-        Icon icon = Icon.ExtractAssociatedIcon(exePath);
+        // A path that names no file, or none at all, gives no icon.
+        if (!File.Exists(exePath)) return null;
+        using Icon? icon = Icon.ExtractAssociatedIcon(exePath);
         if (icon == null) return null;
 
         // Convert icon to BitmapSource
@@ -1143,7 +1161,8 @@ public class ScanViewModel : BindableBase, INotifyPropertyChanged
                 // Path takes the shell display name, not a file path. These rows only list items,
                 // and deletion goes through EmptyRecycleBinSilent.
                 string path = item.Name;
-                long size = (long)item.Properties.System.Size.Value;
+                // A deleted folder may have no size, and counts as 0.
+                long size = (long)(item.Properties.System.Size.Value ?? 0);
 
                 AllFiles.Add(new FileInfoData() { TotalSize = size, Path = path });
             }

@@ -124,7 +124,8 @@ namespace miraLor.ViewModel
             }
             catch (Exception ex)
             {
-                // After a failure, isScanning stays true and isScanningComplete stays false.
+                // After a failure the scan has stopped, and isScanningComplete stays false.
+                isScanning = false;
                 MessageBox.Show($"Failed to load installed programs.\n\n{ex.Message}", "Error",
                     MessageBoxButton.OK, MessageBoxImage.Error);
             }
@@ -166,15 +167,14 @@ namespace miraLor.ViewModel
                 MessageBoxButton.YesNo, MessageBoxImage.Warning) != MessageBoxResult.Yes)
                 return;
 
-            // Prefer QuietUninstallString, then UninstallString, then msiexec by product code
+            // Prefer QuietUninstallString, then UninstallString, then msiexec by product code;
+            // a blank string is passed over like a missing one.
             var cmd =
-                SelectedProgram.QuietUninstallString ??
-                SelectedProgram.UninstallString ??
+                new[] { SelectedProgram.QuietUninstallString, SelectedProgram.UninstallString }
+                    .FirstOrDefault(c => !string.IsNullOrWhiteSpace(c)) ??
                 (!string.IsNullOrWhiteSpace(SelectedProgram.ProductCode)
                     ? $"msiexec.exe /x {SelectedProgram.ProductCode}" : null);
 
-            // The ?? operator skips only null. An empty QuietUninstallString therefore still wins
-            // over UninstallString and is rejected here.
             if (string.IsNullOrWhiteSpace(cmd))
             {
                 MessageBox.Show("No uninstall command available.", "Uninstall",
@@ -263,7 +263,7 @@ namespace miraLor.ViewModel
                     UseShellExecute = true,
                     Verb = "runas" // elevate
                 };
-                Process.Start(psi);
+                Process.Start(psi)?.Dispose();
             }
             catch (Exception ex)
             {

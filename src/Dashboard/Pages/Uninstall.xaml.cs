@@ -32,7 +32,8 @@ namespace miraLor.Dashboard.Pages
             {
                 key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Clients\StartMenuInternet");
             }
-            var names = key.GetSubKeyNames();
+            var names = key?.GetSubKeyNames();
+            key?.Dispose();
             // Reads only the HKLM Uninstall key in the process's default registry view.
             using (RegistryKey regKey = Registry.LocalMachine.OpenSubKey(registryKey))
             {
@@ -59,14 +60,17 @@ namespace miraLor.Dashboard.Pages
                                 {
                                     app = new UninstallAppModel(displayName.ToString(), "", "" );
                                 }
-                                installedApps.Append(app);
+                                installedApps.Add(app);
 
 
                             }
-                            // RegistryKey.ToString() gives the full key name, starting with
-                            // HKEY_LOCAL_MACHINE.
-                            app = new UninstallAppModel(subKey.ToString(), "", "");
-                            installedApps.Append(app);
+                            else
+                            {
+                                // RegistryKey.ToString() gives the full key name, starting with
+                                // HKEY_LOCAL_MACHINE.
+                                app = new UninstallAppModel(subKey.ToString(), "", "");
+                                installedApps.Add(app);
+                            }
 
                         }
                         catch (System.Exception)

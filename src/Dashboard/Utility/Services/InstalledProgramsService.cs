@@ -1,6 +1,7 @@
 using miraLor.DataModel;
 using Microsoft.Win32;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Windows.Media;
@@ -96,10 +97,10 @@ namespace miraLor.Dashboard.Utility.Services
         {
             if (string.IsNullOrWhiteSpace(raw)) return null;
             raw = raw.Trim();
-            // Eight digits are split 4+2+2 into year, month and day. Any other form goes to
-            // culture-dependent DateTime.TryParse.
+            // Eight digits are split 4+2+2 into year, month and day, and a date that cannot exist
+            // gives null. Any other form goes to culture-dependent DateTime.TryParse.
             if (raw.Length == 8 && int.TryParse(raw, out _))
-                return new DateTime(int.Parse(raw[..4]), int.Parse(raw[4..6]), int.Parse(raw[6..]));
+                return DateTime.TryParseExact(raw, "yyyyMMdd", CultureInfo.InvariantCulture, DateTimeStyles.None, out var date) ? date : null;
             return DateTime.TryParse(raw, out var d) ? d : null;
         }
 
@@ -196,21 +197,21 @@ namespace miraLor.Dashboard.Utility.Services
             return null;
         }
 
-        // Looks up ProductIcon from HKCR\Installer\Products by matching ProductID guid
+        // Looks up ProductIcon from HKCR\Installer\Products by matching the packed product code
         private static string? GetInstallerProductIcon(string productCode)
         {
-            // Linear scan of every Installer\Products subkey, comparing ProductID
-            // case-insensitively. Any registry error yields null.
+            // Linear scan of every Installer\Products subkey, comparing its name with the packed
+            // product code case-insensitively. Any registry error yields null.
             try
             {
+                var packed = PackProductCode(productCode);
                 using var products = Registry.ClassesRoot.OpenSubKey(@"Installer\Products");
                 if (products is null) return null;
 
                 foreach (var sub in products.GetSubKeyNames())
                 {
                     using var key = products.OpenSubKey(sub);
-                    if (string.Equals(key?.GetValue("ProductID") as string, productCode,
-                                      StringComparison.OrdinalIgnoreCase))
+                    if (string.Equals(sub, packed, StringComparison.OrdinalIgnoreCase))
                         return key!.GetValue("ProductIcon") as string;
                 }
             }
@@ -218,21 +219,21 @@ namespace miraLor.Dashboard.Utility.Services
             return null;
         }
 
-        // Looks up ProductIcon from HKCR\Installer\Products by matching ProductID guid, only if the file exists
+        // Looks up ProductIcon from HKCR\Installer\Products by matching the packed product code, only if the file exists
         private static string? GetInstallerCachedIcon(string productCode)
         {
             // Same scan as GetInstallerProductIcon, but it returns the path only if that file
             // exists.
             try
             {
+                var packed = PackProductCode(productCode);
                 using var products = Registry.ClassesRoot.OpenSubKey(@"Installer\Products");
                 if (products is null) return null;
 
                 foreach (var sub in products.GetSubKeyNames())
                 {
                     using var key = products.OpenSubKey(sub);
-                    if (string.Equals(key?.GetValue("ProductID") as string, productCode,
-                                      StringComparison.OrdinalIgnoreCase))
+                    if (string.Equals(sub, packed, StringComparison.OrdinalIgnoreCase))
                     {
                         var cached = key!.GetValue("ProductIcon") as string;
                         return (cached != null && File.Exists(cached)) ? cached : null;
@@ -241,6 +242,21 @@ namespace miraLor.Dashboard.Utility.Services
             }
             catch { }
             return null;
+        }
+
+        /// <summary>
+        /// Installer\Products names each product by its packed code: the first three groups of the
+        /// GUID reversed, and the two digits of each later byte swapped. Example:
+        /// {90120000-0030-0000-0000-0000000FF1CE} becomes 00002109030000000000000000F01FEC. A
+        /// code that is no GUID throws, which the callers' catch turns into null.
+        /// </summary>
+        private static string PackProductCode(string productCode)
+        {
+            var hex = productCode.Trim('{', '}').Replace("-", "");
+            var packed = new string(hex[..8].Reverse().Concat(hex[8..12].Reverse()).Concat(hex[12..16].Reverse()).ToArray());
+            for (int i = 16; i < 32; i += 2)
+                packed += $"{hex[i + 1]}{hex[i]}";
+            return packed;
         }
 
         // Searches Start Menu .lnk files for the display name and returns its path
