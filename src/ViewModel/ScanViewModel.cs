@@ -217,12 +217,12 @@ public class ScanViewModel : BindableBase, INotifyPropertyChanged
         StatusMessage = "Starting scan...";
         bool skipScan = false;
 
-        List<string> BrowserName = new List<string>();
+        List<string> checkedBrowsers = new List<string>();
         foreach (var item in SelectedMenus)
         {
-            if(!BrowserName.Contains(item.Category) && SelectedBrowserList.Contains(item.Category))
+            if(!checkedBrowsers.Contains(item.Category) && SelectedBrowserList.Contains(item.Category))
             {
-                BrowserName.Add(item.Category);
+                checkedBrowsers.Add(item.Category);
                 // The open-browser check and its dialog run once per browser, on the first
                 // selected item of that browser. They must stay on the UI thread because
                 // GetOpenBrowser shows a modal window. skipScan keeps that answer for the
@@ -267,7 +267,7 @@ public class ScanViewModel : BindableBase, INotifyPropertyChanged
             // Browser items are scanned here, synchronously on the UI thread, before the worker
             // starts. The worker loop below matches none of their names and only counts them
             // toward progress.
-            if (!skipScan && BrowserName.Contains(item.Category))
+            if (!skipScan && checkedBrowsers.Contains(item.Category))
             { 
 
 
@@ -450,12 +450,12 @@ public class ScanViewModel : BindableBase, INotifyPropertyChanged
                 {
                     using RegistryKey? browserKey = key.OpenSubKey(subKey);
                     string? BrowserName = browserKey?.GetValue(null)?.ToString();
-                    string? ICOPath = browserKey?.OpenSubKey("shell\\open\\command")?.GetValue(null)?.ToString();
-                    string? executablePath = ExtractExecutablePath(ICOPath);
-                    BitmapImage? icons = GetTransparentIcon(executablePath);
+                    string? openCommand = browserKey?.OpenSubKey("shell\\open\\command")?.GetValue(null)?.ToString();
+                    string? executablePath = ExtractExecutablePath(openCommand);
+                    BitmapImage? icon = GetTransparentIcon(executablePath);
 
                     // Browsers without a display name or an open command are left off the menu.
-                    if (!string.IsNullOrEmpty(BrowserName) && !string.IsNullOrEmpty(ICOPath))
+                    if (!string.IsNullOrEmpty(BrowserName) && !string.IsNullOrEmpty(openCommand))
                     {
                         // SelectedBrowserList holds display names. StartRunAnalyze compares
                         // item.Category against it to tell browser items from the fixed groups.
@@ -465,23 +465,22 @@ public class ScanViewModel : BindableBase, INotifyPropertyChanged
                         // Browser" becomes "%LOCALAPPDATA%\Vendor\Browser\User Data". The path is
                         // not checked here; the cache, history, session and download scanners
                         // return early when it is missing.
-                        string u_combine = string.Join('\\', words);
+                        string browserFolder = string.Join('\\', words);
 
-                        string fff = u_combine + "\\User Data";
-                        string sp_combine = u_combine + "\\User Data";
-                        string spFol = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), sp_combine);
+                        string userDataFolder = browserFolder + "\\User Data";
+                        string userDataPath = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), userDataFolder);
 
                         this.Features.Add(new ScanModel()
                         {
                             ItemName = BrowserName,
-                            Bitmap = icons,
+                            Bitmap = icon,
                             featureModel = new List<FeatureModel>()
                             {
-                                new FeatureModel(){ Name ="Internet Cache",PathValue = spFol },
-                                new FeatureModel(){ Name ="Internet History",PathValue = spFol } ,
-                                new FeatureModel(){ Name ="Cookies" ,PathValue = spFol ,} ,
-                                new FeatureModel(){ Name ="Download History",PathValue = spFol } ,
-                                new FeatureModel(){Name ="Session", PathValue = spFol } ,
+                                new FeatureModel(){ Name ="Internet Cache",PathValue = userDataPath },
+                                new FeatureModel(){ Name ="Internet History",PathValue = userDataPath } ,
+                                new FeatureModel(){ Name ="Cookies" ,PathValue = userDataPath ,} ,
+                                new FeatureModel(){ Name ="Download History",PathValue = userDataPath } ,
+                                new FeatureModel(){Name ="Session", PathValue = userDataPath } ,
                                 new FeatureModel(){ Name = "Saved Form Information" },
                             }
                         });
@@ -617,7 +616,7 @@ public class ScanViewModel : BindableBase, INotifyPropertyChanged
         AddFilesForDisplay(filetype, Size, matchedFileInfo, "", bitmap);
     }
 
-    private bool GetOpenBrowser(string browserNames)
+    private bool GetOpenBrowser(string browserName)
     {
         string registryPath = @"SOFTWARE\Clients\StartMenuInternet";
 
@@ -632,18 +631,15 @@ public class ScanViewModel : BindableBase, INotifyPropertyChanged
     
                     using RegistryKey? browserKey = key.OpenSubKey(subKey);
                     string? name = browserKey?.GetValue(null)?.ToString();
-                    if (name == browserNames)
+                    if (name == browserName)
                     {
-                        string? ICOPath = browserKey?.OpenSubKey("shell\\open\\command")?.GetValue(null)?.ToString();
-                        string? executablePath = ExtractExecutablePath(ICOPath);
-                        BitmapImage? icons = GetTransparentIcon(executablePath);
+                        string? openCommand = browserKey?.OpenSubKey("shell\\open\\command")?.GetValue(null)?.ToString();
+                        string? executablePath = ExtractExecutablePath(openCommand);
 
                         string exeName = System.IO.Path.GetFileNameWithoutExtension(executablePath);
 
-                        if (!string.IsNullOrEmpty(name) && !string.IsNullOrEmpty(ICOPath))
+                        if (!string.IsNullOrEmpty(name) && !string.IsNullOrEmpty(openCommand))
                         {
-                            string[] versionName = name.Split(' ');
-
                             // Get all running processes
                             List<Process> processes = Process.GetProcesses()
                                  .Where(p => exeName.ToLower().Contains(p.ProcessName.ToLower()))
@@ -654,10 +650,10 @@ public class ScanViewModel : BindableBase, INotifyPropertyChanged
                                 // Only the dialog's SkipScan answer skips the browser. Otherwise
                                 // every matched process is ended before this returns false, and
                                 // the caller scans that browser straight after.
-                                var mess = new Messagebox(name);
-                                mess.ShowDialog();
+                                var dialog = new Messagebox(name);
+                                dialog.ShowDialog();
 
-                                if (mess.SkipScan)
+                                if (dialog.SkipScan)
                                 {
                                     return true;
                                 }
@@ -690,9 +686,9 @@ public class ScanViewModel : BindableBase, INotifyPropertyChanged
     {
         foreach (var item in Features)
         {
-            foreach (var menus in item.featureModel)
+            foreach (var feature in item.featureModel)
             {         
-                if (menus.IsSelected == true)
+                if (feature.IsSelected == true)
                 {
                     // Category and FeatureName both take the group name. Category is the key
                     // StartRunAnalyze uses for browser matching and for row labels such as
@@ -700,10 +696,10 @@ public class ScanViewModel : BindableBase, INotifyPropertyChanged
                     SelectedMenus.Add(new FeatureModel()
                     {
                         Bitmap = item.Bitmap,
-                        Name = menus.Name,
+                        Name = feature.Name,
                         Category = item.ItemName,
                         FeatureName = item.ItemName,
-                        PathValue = menus.PathValue
+                        PathValue = feature.PathValue
                     });
                 }
             }
