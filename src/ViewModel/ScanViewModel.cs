@@ -368,7 +368,7 @@ public class ScanViewModel : BindableBase, INotifyPropertyChanged
 
         // Summed from ShowFileInfos right after the scan, while it still mirrors FileInfos.
         // Skipped and Access Denied rows set no TotalSize.
-        var current0 = ShowFileInfos.Sum(f => f.TotalSize);
+        var totalSize = ShowFileInfos.Sum(f => f.TotalSize);
 
         sw.Stop();
 
@@ -378,25 +378,25 @@ public class ScanViewModel : BindableBase, INotifyPropertyChanged
         // Binary units with up to two decimals: 1,572,864 B gives "1.5 MB" and 3,221,225,472 B
         // gives "3 GB". The TB bound needs 1024L because 1024^4 overflows int, while the GB bound
         // of 1,073,741,824 still fits.
-        if (current0 < 1024)
+        if (totalSize < 1024)
         {
-            formattedSize = $"{current0} B";
+            formattedSize = $"{totalSize} B";
         }
-        else if (current0 < 1024 * 1024)
+        else if (totalSize < 1024 * 1024)
         {
-            formattedSize = $"{current0 / 1024.0:0.##} KB";
+            formattedSize = $"{totalSize / 1024.0:0.##} KB";
         }
-        else if (current0 < 1024 * 1024 * 1024)
+        else if (totalSize < 1024 * 1024 * 1024)
         {
-            formattedSize = $"{current0 / (1024.0 * 1024):0.##} MB";
+            formattedSize = $"{totalSize / (1024.0 * 1024):0.##} MB";
         }
-        else if (current0 < 1024L * 1024 * 1024 * 1024)
+        else if (totalSize < 1024L * 1024 * 1024 * 1024)
         {
-            formattedSize = $"{current0 / (1024.0 * 1024 * 1024):0.##} GB";
+            formattedSize = $"{totalSize / (1024.0 * 1024 * 1024):0.##} GB";
         }
         else
         {
-            formattedSize = $"{current0 / (1024.0 * 1024 * 1024 * 1024):0.##} TB";
+            formattedSize = $"{totalSize / (1024.0 * 1024 * 1024 * 1024):0.##} TB";
         }
 
  
@@ -542,25 +542,25 @@ public class ScanViewModel : BindableBase, INotifyPropertyChanged
     /// Replaces the category rows with one row per file of the chosen category; BackFunction
     /// restores them.
     /// </summary>
-    private void ShowCategoryInfo(FileInfoDisplay? pp)
+    private void ShowCategoryInfo(FileInfoDisplay? category)
     {
-        if (pp != null && pp.FilePath != null)
+        if (category != null && category.FilePath != null)
         {
             AdvanceDetails = true;
             ShowFileInfos.Clear();
-            foreach (var item in pp.FilePath)
+            foreach (var item in category.FilePath)
             {
-                long h = item.TotalSize;
+                long size = item.TotalSize;
                 // Size is shown in whole kilobytes using Math.Round's default to-even rounding:
                 // 1,536 B gives "2KB", and 2,560 B also gives "2KB".
                 ShowFileInfos.Add(new FileInfoDisplay
                 {
                     Category = item.Path,
-                    TotalSizeMB = (Math.Round(h / 1024.0)).ToString() + "KB",                  
+                    TotalSizeMB = (Math.Round(size / 1024.0)).ToString() + "KB",                  
                     Count = 1,
                     browserInfo = new BrowserInfo()
                     {
-                        Icon = pp.browserInfo.Icon,
+                        Icon = category.browserInfo.Icon,
                         Name = item.Path
                     }
                 });
@@ -740,28 +740,28 @@ public class ScanViewModel : BindableBase, INotifyPropertyChanged
         // Computed from FileInfos, the category rows, even while the per-file view is shown, and
         // before the lists are cleared below, so it reports the scanned size rather than what was
         // actually deleted. It must stay above the Clear calls.
-        var current0 = FileInfos.Sum(f => f.TotalSize);
+        var totalSize = FileInfos.Sum(f => f.TotalSize);
 
         string formattedSize = string.Empty;
-        if (current0 < 1024)
+        if (totalSize < 1024)
         {
-            formattedSize = $"{current0} B";
+            formattedSize = $"{totalSize} B";
         }
-        else if (current0 < 1024 * 1024)
+        else if (totalSize < 1024 * 1024)
         {
-            formattedSize = $"{current0 / 1024.0:0.##} KB";
+            formattedSize = $"{totalSize / 1024.0:0.##} KB";
         }
-        else if (current0 < 1024 * 1024 * 1024)
+        else if (totalSize < 1024 * 1024 * 1024)
         {
-            formattedSize = $"{current0 / (1024.0 * 1024):0.##} MB";
+            formattedSize = $"{totalSize / (1024.0 * 1024):0.##} MB";
         }
-        else if (current0 < 1024L * 1024 * 1024 * 1024)
+        else if (totalSize < 1024L * 1024 * 1024 * 1024)
         {
-            formattedSize = $"{current0 / (1024.0 * 1024 * 1024):0.##} GB";
+            formattedSize = $"{totalSize / (1024.0 * 1024 * 1024):0.##} GB";
         }
         else
         {
-            formattedSize = $"{current0 / (1024.0 * 1024 * 1024 * 1024):0.##} TB";
+            formattedSize = $"{totalSize / (1024.0 * 1024 * 1024 * 1024):0.##} TB";
         }
 
         FileInfos.Clear();
@@ -1165,9 +1165,9 @@ public class ScanViewModel : BindableBase, INotifyPropertyChanged
 
             // The row's size is the shell's total across all drives, not the sum of the listed
             // items.
-            long size0 = GetRecycleBinSize();
+            long binSize = GetRecycleBinSize();
 
-            AddFilesForDisplay("Windows Explorer - Empty Recycle Bin", size0, AllFiles,"", bitmap);
+            AddFilesForDisplay("Windows Explorer - Empty Recycle Bin", binSize, AllFiles,"", bitmap);
         }
         catch (Exception ex)
         {
@@ -1215,8 +1215,8 @@ public class ScanViewModel : BindableBase, INotifyPropertyChanged
                     }
       
 
-                    long size0 = allFiles.Sum(f => f.TotalSize);
-                    AddFilesForDisplay("Windows Explorer - Other Explorer MRUs",  size0, allFiles, "", bitmap);
+                    long size = allFiles.Sum(f => f.TotalSize);
+                    AddFilesForDisplay("Windows Explorer - Other Explorer MRUs",  size, allFiles, "", bitmap);
                 }
             }
         }
