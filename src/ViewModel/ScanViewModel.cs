@@ -580,7 +580,6 @@ public class ScanViewModel : BindableBase, INotifyPropertyChanged
         {
             return;
         }
-        List<string> files = GetAllFilesSafe(dataFolder);
         var categoryRules = new Dictionary<string, string[]>
             {
                 { "Apps/Programs", new[] { ".exe", ".msi" } },
@@ -597,7 +596,6 @@ public class ScanViewModel : BindableBase, INotifyPropertyChanged
         foreach (var file in allFiles)
         {
             var ext = Path.GetExtension(file).ToLower();
-            long size = getFileInfoData(file).TotalSize;
 
             // "Others" has no extensions of its own, so only the second branch can add to it: any
             // file whose extension is listed under no category, including files with none.
@@ -1153,7 +1151,6 @@ public class ScanViewModel : BindableBase, INotifyPropertyChanged
          
             foreach (ShellObject item in recycleBin)
             {
-                string name = item.Name;
                 // Path takes the shell display name, not a file path. These rows only list items,
                 // and deletion goes through EmptyRecycleBinSilent.
                 string path = item.Name;
