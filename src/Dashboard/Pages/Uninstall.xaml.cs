@@ -46,15 +46,15 @@ namespace miraLor.Dashboard.Pages
                         try
                         {
                             var displayName = subKey.GetValue("DisplayName");
-                            var estail = subKey.GetValue("EstimatedSize");
+                            var estimatedSize = subKey.GetValue("EstimatedSize");
                             UninstallAppModel app;
                             if (displayName != null)
                             {
-                                if (estail != null)
+                                if (estimatedSize != null)
                                 {
                                     // Size is passed as the raw EstimatedSize value converted to
                                     // text.
-                                    app = new UninstallAppModel(displayName.ToString(), "", estail.ToString());
+                                    app = new UninstallAppModel(displayName.ToString(), "", estimatedSize.ToString());
                                 }
                                 else
                                 {
