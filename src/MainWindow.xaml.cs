@@ -13,7 +13,6 @@ using System.Windows.Controls;
 using System.Windows.Navigation;
 using miraLor.Dashboard;
 using miraLor.Dashboard.Menu;
-using static System.Collections.Specialized.BitVector32;
 
 
 namespace miraLor
@@ -39,11 +38,8 @@ namespace miraLor
             {
                 try
                 {
-                    if (sidebar.SelectedItem is HomeMenuModel btn)
-                    {
-                        navframe.Navigate(btn.Navlink);
-                        navframe.Source = new Uri(btn.Navlink, UriKind.Relative);
-                    }
+                    navframe.Navigate(selected.Navlink);
+                    navframe.Source = new Uri(selected.Navlink, UriKind.Relative);
                 }
                 catch (Exception)
                 {
