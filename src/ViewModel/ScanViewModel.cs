@@ -926,7 +926,6 @@ public class ScanViewModel : BindableBase, INotifyPropertyChanged
             {
                 var sessionsDir = Path.Combine(dir, "Sessions");
                 var sessionStorageDir = Path.Combine(dir, "Session Storage");
-                var extensionStateDir = Path.Combine(dir, "Extension State");
 
                 // Both are folders, and their files are listed. Sessions is counted only when
                 // Session Storage is also present.
@@ -961,18 +960,18 @@ public class ScanViewModel : BindableBase, INotifyPropertyChanged
             var folderName = Path.GetFileName(dir);
             if (folderName.Equals("Default") || folderName.StartsWith("Profile"))
             {
-                var preDir = Path.Combine(dir, "Network action Predictor");
-                var topSiteDir = Path.Combine(dir, "Top Sites");
+                var predictorFile = Path.Combine(dir, "Network action Predictor");
+                var topSitesFile = Path.Combine(dir, "Top Sites");
                 // Same per-profile rule as BrowserSession; each of these two names counts only
                 // when it is a file.
-                if (File.Exists(topSiteDir))
+                if (File.Exists(topSitesFile))
                 {
-                    allFiles.Add(getFileInfoData(topSiteDir));
+                    allFiles.Add(getFileInfoData(topSitesFile));
                 }
 
-                if (File.Exists(preDir))
+                if (File.Exists(predictorFile))
                 {
-                    allFiles.Add(getFileInfoData(preDir));
+                    allFiles.Add(getFileInfoData(predictorFile));
                 }
 
             }
@@ -996,11 +995,11 @@ public class ScanViewModel : BindableBase, INotifyPropertyChanged
             var folderName = Path.GetFileName(dir);
             if (folderName.Equals("Default") || folderName.StartsWith("Profile"))
             {
-                var downloadDir = Path.Combine(dir, "DownloadMetadata");
+                var downloadMetadataFile = Path.Combine(dir, "DownloadMetadata");
                 // Counted only when DownloadMetadata is a file.
-                if (File.Exists(downloadDir))
+                if (File.Exists(downloadMetadataFile))
                 {
-                    allFiles.Add(getFileInfoData(downloadDir));
+                    allFiles.Add(getFileInfoData(downloadMetadataFile));
                 }
             }
         }
